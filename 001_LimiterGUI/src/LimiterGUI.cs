@@ -8,7 +8,6 @@ using BuzzGUI.Common;
 using System;
 using System.Security.Cryptography;
 using System.Windows.Media.Effects;
-using BuzzGUI.Common.Presets;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;
 using System.Linq;
