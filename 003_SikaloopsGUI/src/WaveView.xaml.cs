@@ -42,12 +42,12 @@ namespace Sikaloops.GUI
 				track = value;
 				if( track != null )
 				{
-					waveformCtrl.Waveform = editor.cb.GetWaveform( track.WaveIndex );
+					Waveform = editor.cb.GetWaveform( track.WaveIndex );
 					track.WaveChangedEvent		+= track_WaveChangedEvent;
 					track.SlicesChangedEvent	+= track_SlicesChangedEvent;
 				}
 				else
-					waveformCtrl.Waveform = null;
+					Waveform = null;
 				CreateSliceVisuals();
 			}
 		}
@@ -60,7 +60,7 @@ namespace Sikaloops.GUI
 		/// </summary>
 		void track_WaveChangedEvent( Track t )
 		{
-			waveformCtrl.Waveform = editor.cb.GetWaveform( track.WaveIndex );
+			Waveform = editor.cb.GetWaveform( track.WaveIndex );
 			CreateSliceVisuals();
 		}
 
