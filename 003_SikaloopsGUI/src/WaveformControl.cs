@@ -69,10 +69,12 @@ namespace Sikaloops.GUI
 			}
 		}
 
+		/// <summary>
+		/// A new length gives a new width, and the size change redraws.
+		/// </summary>
 		void waveform_OnLengthChanged()
 		{
 			UpdateWidth();
-			Redraw();
 		}
 
 		void waveform_OnRangeInvalidated( int i, int length )
@@ -90,8 +92,8 @@ namespace Sikaloops.GUI
 				samplesPerPixel = Math.Max( 1, samplesPerPixel / 2 );
 			else if( samplesPerPixel < 1 << 20 )
 				samplesPerPixel *= 2;
+			// A new zoom gives a new width, and the size change redraws at the new scroll offset.
 			UpdateWidth();
-			Redraw();
 		}
 
 		void UpdateWidth()
