@@ -95,9 +95,8 @@ namespace Sikaloops.GUI
 
 			dc.Close();
 
-			// The bitmap is sized on the first call only. Later calls clear and reuse it at that
-			// size.
-			if (rtb == null)
+			// The bitmap is made anew when the size changes; otherwise it is cleared and reused.
+			if (rtb == null || rtb.PixelWidth != pw * points.Length || rtb.PixelHeight != h)
 			{
 				rtb = new RenderTargetBitmap(pw * points.Length, h, 96, 96, PixelFormats.Pbgra32);
 			}

@@ -153,8 +153,8 @@ namespace Sikaloops.GUI
 				}
 
 				MinMaxCache.MinMax[] points = cache.GetPoints( i * SegmentWidth, SegmentWidth, samplesPerPixel );
-				// The last segment is padded to full width, since a segment's bitmap keeps the size
-				// of its first render; the padding lies past the control's edge and is clipped.
+				// The last segment is padded to full width, so that a freed segment's bitmap is reused
+				// at one size; the padding lies past the control's edge and is clipped.
 				Array.Resize( ref points, SegmentWidth );
 				free.Render( this, points, 1, (int)ViewportHeight );
 				free.Offset = new Vector( i * SegmentWidth, 0 );
