@@ -127,6 +127,11 @@ namespace Arpeggiator.GUI
                     machine.GetParameter("Steps").UnsubscribeEvents(0, StepsValueChanged, null);
 
                     foreach (IParameter p in VelocityParameters) p.UnsubscribeEvents(0, VelocityValueChanged, null);
+
+                    foreach (var m in machineList) m.Machine.PropertyChanged -= MachinePropertyChanged;
+                    machineList.Clear();
+                    targetMachine = null;
+                    PropertyChanged.Raise(this, "MachineList");
                 }
 
                 machine = value;
