@@ -100,9 +100,9 @@ namespace Sikaloops.GUI
                     int x = GetColumnX(i);
                         
                     TextBlock text = new TextBlock();
-                    // Slices 0-25 show a letter from the first half of this string and 26-51 one
+                    // Slices 0-25 show a letter from the first half of SliceLetters and 26-51 one
                     // from the second half; any slice outside 0..51 throws here.
-                    text.Text = ("qwertyuiopasdfghjklzxcvbnm"+"QWERTYUIOPASDFGHJKLZXCVBNM")[evnt.Slice].ToString();
+                    text.Text = Global.SliceLetters[evnt.Slice].ToString();
                     Viewbox box = new Viewbox();
                         box.Child = text;
                         // The 2 pixels leave a 1-pixel gap inside each column border.

@@ -136,8 +136,8 @@ namespace Sikaloops.GUI
 		}
 
 		/// <summary>
-		/// 120 is one standard wheel notch. Leftover deltas are kept, so finer wheels zoom once a
-		/// full notch adds up.
+		/// MouseWheelDeltaForOneLine (120) is one standard wheel notch. Leftover deltas are kept, so
+		/// finer wheels zoom once a full notch adds up.
 		/// </summary>
 		int mouseWheelAcc = 0;
 		void WaveView_PreviewMouseWheel( object sender, MouseWheelEventArgs e )
@@ -145,16 +145,16 @@ namespace Sikaloops.GUI
 			if( waveformCtrl == null ) return;
 
 			mouseWheelAcc += e.Delta;
-			while( mouseWheelAcc >= 120 )
+			while( mouseWheelAcc >= Mouse.MouseWheelDeltaForOneLine )
 			{
-				mouseWheelAcc -= 120;
+				mouseWheelAcc -= Mouse.MouseWheelDeltaForOneLine;
 				waveformCtrl.AdjustZoom( true );
 				// Zoom changes SamplesPerPixel, so every marker moves.
 				CreateSliceVisuals();
 			}
-			while( mouseWheelAcc <= -120 )
+			while( mouseWheelAcc <= -Mouse.MouseWheelDeltaForOneLine )
 			{
-				mouseWheelAcc += 120;
+				mouseWheelAcc += Mouse.MouseWheelDeltaForOneLine;
 				waveformCtrl.AdjustZoom( false );
 				CreateSliceVisuals();
 			}
@@ -298,10 +298,10 @@ namespace Sikaloops.GUI
 				}
 				// Labels exist only for the first 52 slices, and show only when the slice is wider
 				// than 16 px.
-				if( i < "qwertyuiopasdfghjklzxcvbnmQWERTYUIOPASDFGHJKLZXCVBNM".Length )
+				if( i < Global.SliceLetters.Length )
 				{
 					tb = new TextBlock();
-					tb.Text = w > 16 ? "qwertyuiopasdfghjklzxcvbnmQWERTYUIOPASDFGHJKLZXCVBNM"[ i ].ToString() : "";
+					tb.Text = w > 16 ? Global.SliceLetters[ i ].ToString() : "";
 					SetLeft( tb, x + 4 );
 					Children.Add( tb );
 				}
@@ -313,8 +313,8 @@ namespace Sikaloops.GUI
 				{
 					double width = ((double)wv.waveformCtrl.Waveform.Length) / wv.waveformCtrl.SamplesPerPixel;
 					double p = e.GetPosition( this ).X / width;
-					// The cap of 52 matches the number of labels.
-					if( wv.track.Slices.Count < 52 )
+					// The cap matches the number of labels.
+					if( wv.track.Slices.Count < Global.SliceLetters.Length )
 						wv.track.InsertSliceAt( (float)p );
 					e.Handled = true;
 				}
@@ -361,7 +361,7 @@ namespace Sikaloops.GUI
 
 					double sliceWidth = w - x;
 					rect.Width = sliceWidth;
-					tb.Text = sliceWidth > 16 ? "qwertyuiopasdfghjklzxcvbnmQWERTYUIOPASDFGHJKLZXCVBNM"[ index ].ToString() : "";
+					tb.Text = sliceWidth > 16 ? Global.SliceLetters[ index ].ToString() : "";
 				}
 			}
 			void l_MouseLeftButtonUp( object sender, MouseButtonEventArgs e )
