@@ -71,15 +71,15 @@ namespace Arpeggiator.GUI
                     // accepts any byte value, but only notes 0-127 reach the keyboard. Every key
                     // not listed is released, so notes that stopped go dark on the next tick.
                     int ct = br.ReadInt32();
-                    bool[] dnota = new bool[256];
+                    bool[] noteOn = new bool[256];
                     for (int t = 0; t < ct; t++)
                     {
-                        dnota[br.ReadByte()] = true;
+                        noteOn[br.ReadByte()] = true;
                     }
 
                     for (int t = 0; t < 128; t++)
                     {
-                        if (dnota[t]) targetKeyboard.PianoKeyDown(t);
+                        if (noteOn[t]) targetKeyboard.PianoKeyDown(t);
                         else targetKeyboard.PianoKeyUp(t);
                     }
                 },

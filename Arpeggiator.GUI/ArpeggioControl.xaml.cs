@@ -120,12 +120,12 @@ namespace Arpeggiator.GUI
 
                     velgrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(span, GridUnitType.Star) });
 
-                    Rectangle vgrid = new Rectangle() { Fill = Brushes.Gray, VerticalAlignment = VerticalAlignment.Stretch, HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch, Margin = new Thickness(0, 0, 0, 0) };
-                    Grid.SetColumn(vgrid, j);
-                    velgrid.Children.Add(vgrid);
+                    Rectangle barBackground = new Rectangle() { Fill = Brushes.Gray, VerticalAlignment = VerticalAlignment.Stretch, HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch, Margin = new Thickness(0, 0, 0, 0) };
+                    Grid.SetColumn(barBackground, j);
+                    velgrid.Children.Add(barBackground);
                     // Bar height in pixels equals velocity. With a 129-pixel grid and 1-pixel top
                     // and bottom margins, the maximum is 127. The bar ignores hits, so the mouse
-                    // reaches vgrid behind it.
+                    // reaches barBackground behind it.
                     rect = new Rectangle() { Fill = Brushes.Snow, Margin = new Thickness(0, 1, i < stepCount - 1 ? 2 : 2, 1), VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Height = values[i], IsHitTestVisible = false, RadiusX = 3, RadiusY = 3 };
                     rects[i] = rect;
                     Grid.SetColumn(rect, j);
@@ -135,7 +135,7 @@ namespace Arpeggiator.GUI
                     Dragger dragger = new Dragger();
                     dragger.Gesture = new DragMouseGesture() { Button = MouseButton.Left };
                     dragger.Mode = DraggerMode.Local;
-                    dragger.Element = vgrid;
+                    dragger.Element = barBackground;
                     dragger.BeginDrag = (p, alt, cc) =>
                     {
                         // p.Y is measured from the top, so a click at Y=27 gives velocity 100. The

@@ -286,13 +286,13 @@ namespace Sikaloops.GUI
     /// <summary>
     /// This clipboard is shared by all tracks. Copying keeps later edits from reaching it.
     /// </summary>
-    static List<float> scbSlices;
-    static SlicingModes scbSlicingMode;
+    static List<float> clipboardSlices;
+    static SlicingModes clipboardSlicingMode;
 
     public void CopySlices()
     {
-      scbSlices = new List<float>(slices);
-      scbSlicingMode = slicingMode;
+      clipboardSlices = new List<float>(slices);
+      clipboardSlicingMode = slicingMode;
     }
 
     /// <summary>
@@ -300,12 +300,12 @@ namespace Sikaloops.GUI
     /// </summary>
     public void PasteSlices()
     {
-      slices = new List<float>(scbSlices);
-      slicingMode = scbSlicingMode;
+      slices = new List<float>(clipboardSlices);
+      slicingMode = clipboardSlicingMode;
 
       InvokeSlicesChanged();
     }
 
-    public bool CanPasteSlices { get { return scbSlices != null; } }
+    public bool CanPasteSlices { get { return clipboardSlices != null; } }
   }
 }

@@ -311,19 +311,19 @@ namespace Sikaloops.GUI
                     int index = Array.IndexOf(Global.SliceKeys, e.Key);
                     if (index >= 0)
                     {
-                        int valu;
+                        int slice;
                         if (mods == ModifierKeys.Shift)
-                            valu = index + Global.SliceKeys.Length;
+                            slice = index + Global.SliceKeys.Length;
                         else
-                            valu = index;
+                            slice = index;
 
                         // The event is written before the cursor advances, because AddSliceEvent
                         // reads cursorColumn.
-                        AddSliceEvent(valu);
+                        AddSliceEvent(slice);
                         SetCursorColumn(cursorColumn + 1);
 
                         if (view.editor.cb.GetPlayNotesState())
-                            view.editor.cb.PlaySlice(track.Index, valu);
+                            view.editor.cb.PlaySlice(track.Index, slice);
 
                         e.Handled = true;
                     }

@@ -215,10 +215,10 @@ namespace Sikaloops.GUI
 					w	= s[ i + 1 ] * width;
 				else
 					w	= width;
-				SliceVisual sv	= new SliceVisual( this, i, x, w - x );
-				sliceOverlay.Children.Add( sv );
+				SliceVisual slice	= new SliceVisual( this, i, x, w - x );
+				sliceOverlay.Children.Add( slice );
 
-				sv.BackgroundRectangle.MouseDown += SliceBackgroundRectangle_MouseDown;
+				slice.BackgroundRectangle.MouseDown += SliceBackgroundRectangle_MouseDown;
 			}
 		}
 
@@ -228,8 +228,8 @@ namespace Sikaloops.GUI
 			if( e.ChangedButton == MouseButton.Left && e.ClickCount == 2 )
 			{
 				Rectangle r	= sender as Rectangle;
-				SliceVisual sv	= r.Parent as SliceVisual;
-				editor.cb.PlaySlice( track.Index, sv.Index );
+				SliceVisual slice	= r.Parent as SliceVisual;
+				editor.cb.PlaySlice( track.Index, slice.Index );
 			}
 		}
 
@@ -238,7 +238,7 @@ namespace Sikaloops.GUI
 			WaveView	wv;
 			int index;
 			public int Index { get { return index; } }
-			Rectangle l;
+			Rectangle marker;
 			TextBlock tb;
 			Rectangle rect;
 
@@ -246,8 +246,8 @@ namespace Sikaloops.GUI
 			{
 				set
 				{
-					if( l != null )
-					l.Height = value;
+					if( marker != null )
+					marker.Height = value;
 					rect.Height = value;
 				}
 			}
@@ -281,20 +281,20 @@ namespace Sikaloops.GUI
 				// boundary.
 				if( i > -1 )
 				{
-					l = new Rectangle();
-					l.Height = height;
-					l.Width = 3;
-					l.Fill = Brushes.Black;
-					l.Opacity = 0.1;
+					marker = new Rectangle();
+					marker.Height = height;
+					marker.Width = 3;
+					marker.Fill = Brushes.Black;
+					marker.Opacity = 0.1;
 
-					l.Cursor = Cursors.SizeWE;
+					marker.Cursor = Cursors.SizeWE;
 
-					SetLeft( l, x );
-					Children.Add( l );
-					l.MouseLeftButtonDown += l_MouseLeftButtonDown;
-					l.MouseLeftButtonUp += l_MouseLeftButtonUp;
-					l.MouseMove += l_MouseMove;
-					l.MouseDown += l_MouseDown;
+					SetLeft( marker, x );
+					Children.Add( marker );
+					marker.MouseLeftButtonDown += marker_MouseLeftButtonDown;
+					marker.MouseLeftButtonUp += marker_MouseLeftButtonUp;
+					marker.MouseMove += marker_MouseMove;
+					marker.MouseDown += marker_MouseDown;
 				}
 				// Labels exist only for the first 52 slices, and show only when the slice is wider
 				// than 16 px.
@@ -319,7 +319,7 @@ namespace Sikaloops.GUI
 					e.Handled = true;
 				}
 			}
-			void l_MouseDown( object sender, MouseButtonEventArgs e )
+			void marker_MouseDown( object sender, MouseButtonEventArgs e )
 			{
 				if( e.ChangedButton == MouseButton.Middle || (e.ChangedButton == MouseButton.Left && Keyboard.Modifiers == ModifierKeys.Control ))
 				{
@@ -334,7 +334,7 @@ namespace Sikaloops.GUI
 			/// </summary>
 			double dragStart = double.PositiveInfinity;
 			float dragStartSlicePos;
-			void l_MouseMove( object sender, MouseEventArgs e )
+			void marker_MouseMove( object sender, MouseEventArgs e )
 			{
 				if( dragStart != double.PositiveInfinity )
 				{
@@ -351,7 +351,7 @@ namespace Sikaloops.GUI
 
 					double x = p * width;
 					SetLeft( rect, x );
-					SetLeft( l, x );
+					SetLeft( marker, x );
 					SetLeft( tb, x + 4 );
 					double w;
 					if( index < wv.track.Slices.Count - 1 )
@@ -364,22 +364,22 @@ namespace Sikaloops.GUI
 					tb.Text = sliceWidth > 16 ? Global.SliceLetters[ index ].ToString() : "";
 				}
 			}
-			void l_MouseLeftButtonUp( object sender, MouseButtonEventArgs e )
+			void marker_MouseLeftButtonUp( object sender, MouseButtonEventArgs e )
 			{
 				dragStart = double.PositiveInfinity;
-				l.ReleaseMouseCapture();
+				marker.ReleaseMouseCapture();
 				wv.track.SlicingMode = Track.SlicingModes.Manual;
 			}
 
 			/// <summary>
-			/// With a modifier, the click is left to l_MouseDown for deletion. Capture keeps moves
-			/// arriving after the pointer leaves the 3-px marker.
+			/// With a modifier, the click is left to marker_MouseDown for deletion. Capture keeps
+			/// moves arriving after the pointer leaves the 3-px marker.
 			/// </summary>
-			void l_MouseLeftButtonDown( object sender, MouseButtonEventArgs e )
+			void marker_MouseLeftButtonDown( object sender, MouseButtonEventArgs e )
 			{
 				if( Keyboard.Modifiers != ModifierKeys.None )
 					return;
-				l.CaptureMouse();
+				marker.CaptureMouse();
 				dragStart = e.GetPosition( this ).X;
 				dragStartSlicePos = wv.track.Slices[ index ];
 			}
