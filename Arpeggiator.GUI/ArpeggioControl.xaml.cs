@@ -65,7 +65,7 @@ namespace Arpeggiator.GUI
             set
             {
                 // A position outside 0-31 leaves every bar unhighlighted.
-                for (int i = 0; i < ArpeggioControl.MaxSteps; i++)
+                for (int i = 0; i < MaxSteps; i++)
                 {
                     if (rects[i] != null) rects[i].Fill = value == i ? Brushes.Orange : Brushes.Snow;
                 }
@@ -126,7 +126,7 @@ namespace Arpeggiator.GUI
                     // Bar height in pixels equals velocity. With a 129-pixel grid and 1-pixel top
                     // and bottom margins, the maximum is 127. The bar ignores hits, so the mouse
                     // reaches barBackground behind it.
-                    rect = new Rectangle() { Fill = Brushes.Snow, Margin = new Thickness(0, 1, i < stepCount - 1 ? 2 : 2, 1), VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Height = values[i], IsHitTestVisible = false, RadiusX = 3, RadiusY = 3 };
+                    rect = new Rectangle() { Fill = Brushes.Snow, Margin = new Thickness(0, 1, 2, 1), VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Height = values[i], IsHitTestVisible = false, RadiusX = 3, RadiusY = 3 };
                     rects[i] = rect;
                     Grid.SetColumn(rect, j);
                     velgrid.Children.Add(rect);

@@ -81,8 +81,7 @@ namespace Sikaloops.GUI
 			// The brush is cloned so that setting EndPoint leaves the shared resource unchanged.
 			LinearGradientBrush lb = b.Clone() as LinearGradientBrush;
 			lb.EndPoint = new Point(0, h);
-			b = lb;
-			dc.DrawGeometry(b, null, pathGeometry);
+			dc.DrawGeometry(lb, null, pathGeometry);
 
 			Pen pen = new Pen(Brushes.Black, 0.5);
 			PathGeometry pathGeometryTop = new PathGeometry();

@@ -181,8 +181,7 @@ namespace Sikaloops.GUI
 				waveformCtrl.Waveform = value;
 				if( value != null )
 				{
-					int len = value.Length;
-					if( len == 0 )
+					if( value.Length == 0 )
 						infoText.Text = "";
 					else
 						infoText.Text = string.Format(

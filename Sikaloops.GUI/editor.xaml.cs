@@ -50,7 +50,7 @@ namespace Sikaloops.GUI
 			/// </summary>
 			public bool CanExecute(object parameter)
 			{
-				var item = editor.waveListBox.SelectedItem as Sikaloops.GUI.IWaveform;
+				var item = editor.waveListBox.SelectedItem as IWaveform;
 				if (item != null && item.Length > 0)
 					return true;
 				return false;
