@@ -102,8 +102,8 @@ namespace Arpeggiator.GUI
 
             for (int n = 0; n < stepCount; n++)
             {
-                // A copy is needed because the handlers capture i, and in C# 4 they would
-                // otherwise share the single loop variable.
+                // A copy is needed because the handlers capture i, and a for loop's variable is
+                // shared by every pass.
                 int i = n;
                 bool rest = values[i] == 128;
 
